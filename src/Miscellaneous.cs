@@ -1,0 +1,7 @@
+public class Miscellaneois : Item
+{
+    public override void Attack()
+    {
+        Throw();
+    }
+}
