@@ -216,7 +216,7 @@ public static class InputManager
             {
                 callback.Dispose();
                 inputActions.Player.Enable();
-                SaveSystem.SetKeyBindOverride(gamedata, action.SaveBindingOverridesAsJson());
+                SaveSystem.SetKeyBindOverride(gamedata, inputActions.SaveBindingOverridesAsJson());
             })
             .Start();
     }
@@ -255,7 +255,7 @@ public static class InputManager
         }
 
         action.RemoveBindingOverride(bindingIndex);
-        SaveSystem.SetKeyBindOverride(SaveSystem.Load(), action.SaveBindingOverridesAsJson());
+        SaveSystem.SetKeyBindOverride(SaveSystem.Load(), inputActions.SaveBindingOverridesAsJson());
         inputActions.Player.Enable();
     }
 
