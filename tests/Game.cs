@@ -45,4 +45,18 @@ public static class Game
     public static GameObject Find(string name) => Engine.Live().FirstOrDefault(o => o.name == name);
     public static bool Shown(string name) => Find(name) != null;
     public static T Get<T>(string name) => Find(name).GetComponent<T>();
+    public static string State(string enemy) => Engine.Live()
+        .First(o => o.name == "StateText" && o.transform.parent.parent.name == enemy).GetComponent<TMPro.TextMeshProUGUI>().text;
+    public static Transform PlayerTransform => Find("Player").transform;
+    public static Transform CameraTransform => Find("Main Camera").transform;
+
+    /// <summary>Turns the view by that many degrees (the camera's sensitivity is 100 a second, frames 1/60 s).</summary>
+    public static void Turn(float yaw, float pitch)
+    {
+        Engine.Look(yaw * 0.6f, -pitch * 0.6f);
+        Engine.Frame();
+    }
+
+    /// <summary>Puts the player there (as the scene would), facing along +z.</summary>
+    public static void PlacePlayer(Vector3 position) => PlayerTransform.position = position;
 }
