@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -26,6 +27,8 @@ public static class Game
     {
         if (clean && Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
         output.GetStringBuilder().Clear();
+        // A new run starts with the game's statics as they were loaded, as Unity's domain reload leaves them.
+        typeof(SceneManager).GetField("isLoading", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Engine.Start();
     }
 

@@ -20,6 +20,7 @@ public class PlayerTests
     public void WasdMovesAlongTheFacingAndSpaceJumpsAndLandsOnTheFloor()
     {
         Play();
+        Object.Destroy(Find("UnarmedEnemy"));
         Turn(90, 0);
         Engine.Press("w");
         Frames(30);
@@ -261,6 +262,7 @@ public class PlayerTests
     {
         Play();
         Tap("t");
+        Object.Destroy(Find("UnarmedEnemy"));
         Hold("Pistol(Clone)");
         Turn(180, 45);
         Frames(30);
