@@ -349,8 +349,11 @@ public static class SaveSystem
         {
             y = gameData.MouseSensitivity.Y;
         }
-        PlayerPrefs.SetFloat(MOUSE_SENSITIVITY_X, x);
-        PlayerPrefs.SetFloat(MOUSE_SENSITIVITY_Y, y);
+        gameData.MouseSensitivity.X = x;
+        gameData.MouseSensitivity.Y = y;
+
+        PlayerPrefs.SetFloat(MOUSE_SENSITIVITY_X, gameData.MouseSensitivity.X);
+        PlayerPrefs.SetFloat(MOUSE_SENSITIVITY_Y, gameData.MouseSensitivity.Y);
         PlayerPrefs.Save();
     }
 
@@ -387,7 +390,7 @@ public static class SaveSystem
     }
     public static void SetHighestLevelCompleted(this GameData gameData, int level)
     {
-        if (level < 0 && level > 6)
+        if (level < 0 || level > 6)
         { // 0,1,2,3,4,5,TestingGround
             throw new ArgumentOutOfRangeException("Level must be between 0 and 5");
         }
