@@ -34,7 +34,7 @@ namespace UnityEngine.InputSystem
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
         {
-            var action = new InputAction(name, type) { actionMap = this };
+            var action = new InputAction(name) { actionMap = this };
             if (binding != null) action.AddBinding(binding);
             actionList.Add(action);
             return action;
@@ -50,20 +50,16 @@ namespace UnityEngine.InputSystem
         Vector2 value;
         int performedFrame = -1;
 
-        public InputAction(string name, InputActionType type) { this.name = name; this.type = type; }
+        public InputAction(string name) { this.name = name; }
         public string name { get; }
-        public InputActionType type { get; }
         public InputActionMap actionMap { get; internal set; }
         public IReadOnlyList<InputBinding> bindings => bindingList;
-        public bool enabled { get; private set; }
+        bool enabled;
 
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public struct CallbackContext
-        {
-            public InputAction action { get; internal set; }
-        }
+        public struct CallbackContext { }
 
         public struct CompositeSyntax
         {
@@ -130,9 +126,9 @@ namespace UnityEngine.InputSystem
             if (value != Vector2.zero)
             {
                 performedFrame = Engine.frame;
-                performed?.Invoke(new CallbackContext { action = this });
+                performed?.Invoke(default);
             }
-            else canceled?.Invoke(new CallbackContext { action = this });
+            else canceled?.Invoke(default);
         }
     }
 

@@ -54,7 +54,6 @@ namespace UnityEngine
 
         internal override bool IsDestroyed => destroyed;
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public bool activeSelf { get; internal set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null ? !asset : transform.parent.gameObject.activeInHierarchy);

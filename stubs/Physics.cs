@@ -190,7 +190,7 @@ namespace UnityEngine
     {
         public const int AllLayers = ~0;
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const float Gravity = -9.81f;
+        const float Gravity = -9.81f;
         internal static HashSet<(Collider, Collider)> pairs = new HashSet<(Collider, Collider)>();
 
         internal static List<Collider> Colliders(int layerMask) => Engine.Live()
