@@ -175,7 +175,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
         public Transform transform => collider.attachedRigidbody != null ? collider.attachedRigidbody.transform : collider.transform;
     }
@@ -205,7 +204,7 @@ namespace UnityEngine
                 if (collider.Enter(origin, unit) is float t && t <= nearest)
                 {
                     nearest = t;
-                    hitInfo = new RaycastHit { point = origin + unit * t, distance = t, collider = collider };
+                    hitInfo = new RaycastHit { point = origin + unit * t, collider = collider };
                 }
             return hitInfo.collider != null;
         }
