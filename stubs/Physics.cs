@@ -192,8 +192,7 @@ namespace UnityEngine
         const float Gravity = -9.81f;
         internal static HashSet<(Collider, Collider)> pairs = new HashSet<(Collider, Collider)>();
 
-        internal static List<Collider> Colliders(int layerMask) => Engine.Live()
-            .SelectMany(o => o.components.OfType<Collider>()).Where(c => (1 << c.gameObject.layer & layerMask) != 0).ToList();
+        internal static List<Collider> Colliders(int layerMask) => Engine.Live<Collider>().Where(c => (1 << c.gameObject.layer & layerMask) != 0).ToList();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
@@ -217,9 +216,9 @@ namespace UnityEngine
 
         internal static void Step(float deltaTime)
         {
-            foreach (var agent in Engine.Live().SelectMany(o => o.components.OfType<AI.NavMeshAgent>()).ToList()) agent.Step(deltaTime);
+            foreach (var agent in Engine.Live<AI.NavMeshAgent>()) agent.Step(deltaTime);
 
-            var bodies = Engine.Live().SelectMany(o => o.components.OfType<Rigidbody>()).Where(b => !b.isKinematic).ToList();
+            var bodies = Engine.Live<Rigidbody>().Where(b => !b.isKinematic).ToList();
             foreach (var body in bodies.Where(b => !b.resting))
             {
                 if (body.useGravity) body.linearVelocity += new Vector3(0, Gravity * deltaTime, 0);
