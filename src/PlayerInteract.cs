@@ -58,10 +58,9 @@ public class PlayerInteract : MonoBehaviour
 
     private void UpdateSelectedItem()
     {
-        if (Physics.Raycast(cameraTransform.position, cameraTransform.forward, out RaycastHit raycastHit, interactDistance))
+        if (Physics.Raycast(cameraTransform.position, cameraTransform.forward, out RaycastHit raycastHit, interactDistance)
+            && (1 << raycastHit.transform.gameObject.layer & itemLayer) != 0)
         {
-            if ((1 << raycastHit.transform.gameObject.layer & itemLayer) == 0) return;
-
             if (raycastHit.transform.TryGetComponent(out Item item))
             {
                 if (item.HasItemParent()) return;

@@ -263,6 +263,9 @@ namespace UnityEngine.AI
         public Vector3 velocity { get; private set; }
         public Vector3 destination { get => target ?? transform.position; set => target = value; }
 
+        /// <summary>The straight path is ready as soon as the destination is set.</summary>
+        public bool pathPending => false;
+
         public float remainingDistance
         {
             get

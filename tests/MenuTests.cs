@@ -31,6 +31,9 @@ public class MenuTests
             Assert.True(Shown(name), name);
         Assert.False(Shown("PauseMenuPanel"));
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        SceneManager.LoadScene(SceneManager.Scene.MainMenu, false);
+        Frames(1);
+        Assert.Equal(0, Engine.sceneIndex);
     }
 
     [Fact]

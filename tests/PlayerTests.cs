@@ -112,6 +112,13 @@ public class PlayerTests
         Turn(0, 45);
         Frames(20);
         Assert.True(Shown("PickupIcon") && Shown("PickupText"));
+        Turn(0, 40);
+        Frames(20);
+        Assert.False(Shown("PickupIcon"));
+        Tap("leftButton");
+        Assert.False(Hand.HasItem());
+        Turn(0, -40);
+        Frames(20);
         Tap("leftButton");
         Assert.IsType<Weapon>(Hand.GetItem());
         Assert.Equal("Pistol(Clone)", Hand.GetItem().name);

@@ -41,8 +41,11 @@ public class SaveTests
         Assert.Contains("Save file tampered with! Aborting load.", Output);
         Assert.True(Shown("Play"));
         File.WriteAllBytes(SaveFile, bytes);
-        Assert.Null(SaveSystem.Load());
-        Assert.Equal(0, SaveSystem.Load().GetHighestLevelCompleted());
+        Assert.Equal(0, SaveSystem.Load().GetHighestLevelCompleted()); // fresh data in hand
+        Assert.Equal(0, SaveSystem.Load().GetHighestLevelCompleted()); // and in the fresh file
+        File.WriteAllBytes(SaveFile, bytes[..20]);
+        Start(clean: false);
+        Assert.True(Shown("Play"));
     }
 
     [Fact]
@@ -52,6 +55,7 @@ public class SaveTests
         var data = SaveSystem.Load();
         data.SetMouseSensitivity(0.5f, 0.25f);
         data.SetSoundLevels(0.1f, 0.2f, 0.3f);
+        data.SetSoundLevels(masterVolume: 0);
         Assert.Equal(0.5f, data.GetMouseSensitivity().X);
         Assert.Throws<ArgumentOutOfRangeException>(() => data.SetMouseSensitivity(2));
         Assert.Throws<ArgumentOutOfRangeException>(() => data.SetSoundLevels(musicVolume: 1.5f));
@@ -59,7 +63,7 @@ public class SaveTests
         data = SaveSystem.Load();
         Assert.Equal((0.5f, 0.25f), (data.GetMouseSensitivity().X, data.GetMouseSensitivity().Y));
         var sound = data.GetSoundLevels();
-        Assert.Equal((0.1f, 0.2f, 0.3f), (sound.MasterVolume, sound.MusicVolume, sound.EffectsVolume));
+        Assert.Equal((0f, 0.2f, 0.3f), (sound.MasterVolume, sound.MusicVolume, sound.EffectsVolume));
     }
 
     [Fact]

@@ -203,7 +203,7 @@ public class Enemy : MonoBehaviour
                     }
                     else if (state == State.Searching)
                     {
-                        if (agent.remainingDistance <= 0.5f)
+                        if (!agent.pathPending && agent.remainingDistance <= 0.5f)
                         {
                             ChangeState(State.Idle);
                             return;

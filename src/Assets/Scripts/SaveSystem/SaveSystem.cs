@@ -165,7 +165,7 @@ public static class SaveSystem
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     public static GameData Load()
     {
-        if (!File.Exists(savePath))
+        if (!File.Exists(savePath) || new FileInfo(savePath).Length < 48)
         {
             return CreateSaveFile();
         }
@@ -185,8 +185,7 @@ public static class SaveSystem
         if (!HashesMatch(hash, calculatedHash))
         {
             Debug.LogError("Save file tampered with! Aborting load.");
-            CreateSaveFile();
-            return null;
+            return CreateSaveFile();
         }
 
         // Decrypt Data
@@ -361,19 +360,19 @@ public static class SaveSystem
     {
         return gameData.soundLevels;
     }
-    public static void SetSoundLevels(this GameData gameData, float masterVolume = 0, float musicVolume = 0, float effectsVolume = 0)
+    public static void SetSoundLevels(this GameData gameData, float? masterVolume = null, float? musicVolume = null, float? effectsVolume = null)
     {
-        if (masterVolume != 0)
+        if (masterVolume != null)
         {
-            gameData.soundLevels.MasterVolume = masterVolume;
+            gameData.soundLevels.MasterVolume = masterVolume.Value;
         }
-        if (musicVolume != 0)
+        if (musicVolume != null)
         {
-            gameData.soundLevels.MusicVolume = musicVolume;
+            gameData.soundLevels.MusicVolume = musicVolume.Value;
         }
-        if (effectsVolume != 0)
+        if (effectsVolume != null)
         {
-            gameData.soundLevels.EffectsVolume = effectsVolume;
+            gameData.soundLevels.EffectsVolume = effectsVolume.Value;
         }
 
         PlayerPrefs.SetFloat(MASTER_VOLUME, gameData.soundLevels.MasterVolume);

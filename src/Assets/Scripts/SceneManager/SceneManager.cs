@@ -28,6 +28,10 @@ public static class SceneManager
             UnityEngine.SceneManagement.SceneManager.LoadScene(1);
             isLoading = true;
         }
+        else
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene((int)scene);
+        }
 
         toLoad = scene;
     }
