@@ -43,7 +43,7 @@ public static class Scenes
         shotgunSO.spread = 10;
         shotgunSO.fireRate = 1;
         var shotgun = MakeItem<Weapon>("Shotgun", new Vector3(0.2f, 0.2f, 1f), shotgunSO, bullet);
-        var bottle = MakeItem<Miscellaneois>("Bottle", new Vector3(0.2f, 0.3f, 0.2f), null, null);
+        var bottle = MakeItem<Miscellaneous>("Bottle", new Vector3(0.2f, 0.3f, 0.2f), null, null);
 
         var player = Make("Player", null, Vector3.zero, "Player");
         player.AddComponent<CharacterController>().center = new Vector3(0, 1, 0);

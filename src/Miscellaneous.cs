@@ -1,4 +1,4 @@
-public class Miscellaneois : Item
+public class Miscellaneous : Item
 {
     public override void Attack()
     {
