@@ -11,7 +11,7 @@ public class Bullet : MonoBehaviour
     [SerializeField] private Transform bulletVisual;
 
     private Rigidbody rb;
-    private List<GameObject> ingoredColliders = new List<GameObject>();
+    private List<GameObject> ignoredColliders = new List<GameObject>();
 
     private float bulletLifeTimer;
 
@@ -28,23 +28,23 @@ public class Bullet : MonoBehaviour
         bulletLifeTimer -= Time.deltaTime;
         if (bulletLifeTimer <= 0)
         {
-            DestorySelf();
+            DestroySelf();
         }
     }
 
     public void AddIgnoredCollider(GameObject item)
     {
-        ingoredColliders.Add(item);
+        ignoredColliders.Add(item);
     }
 
     public void AddIgnoredCollider(List<GameObject> bulletList)
     {
-        ingoredColliders.AddRange(bulletList);
+        ignoredColliders.AddRange(bulletList);
     }
 
     private void OnCollisionEnter(Collision collision)
     {
-        if (ingoredColliders.Contains(collision.gameObject)) return;
+        if (ignoredColliders.Contains(collision.gameObject)) return;
 
         if (collision.gameObject.layer == LayerMask.NameToLayer("Terrain"))
         {
@@ -57,7 +57,7 @@ public class Bullet : MonoBehaviour
             {
                 killable.Kill();
             }
-            DestorySelf();
+            DestroySelf();
         }
     }
 
@@ -66,7 +66,7 @@ public class Bullet : MonoBehaviour
         rb.isKinematic = true;
     }
 
-    private void DestorySelf()
+    private void DestroySelf()
     {
         StartCoroutine(DestroySelfCR());
     }

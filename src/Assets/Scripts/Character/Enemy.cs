@@ -100,8 +100,8 @@ public class Enemy : MonoBehaviour
 
         if (showStateText)
         {
-            var lookFoward = stateTextContainer.position - Camera.main.transform.position;
-            stateTextContainer.LookAt(stateTextContainer.position + lookFoward);
+            var lookForward = stateTextContainer.position - Camera.main.transform.position;
+            stateTextContainer.LookAt(stateTextContainer.position + lookForward);
         }
     }
 
@@ -349,19 +349,19 @@ public class Enemy : MonoBehaviour
 
         var closestItemDistance = Mathf.Infinity;
 
-        var itemCollders = Physics.OverlapSphere(transform.position, weaponDetectionRadius, itemLayer);
+        var itemColliders = Physics.OverlapSphere(transform.position, weaponDetectionRadius, itemLayer);
 
         var checkedWeapons = new List<Weapon>();
 
-        foreach (var itemCollder in itemCollders)
+        foreach (var itemCollider in itemColliders)
         {
 
-            if (itemCollder.attachedRigidbody == null)
+            if (itemCollider.attachedRigidbody == null)
             {
                 continue;
             }
 
-            if (itemCollder.attachedRigidbody.TryGetComponent(out Weapon weapon))
+            if (itemCollider.attachedRigidbody.TryGetComponent(out Weapon weapon))
             {
                 if (checkedWeapons.Contains(weapon))
                 {
