@@ -37,7 +37,7 @@ public class Enemy : MonoBehaviour
     private State state = State.Idle;
     private ItemHolder itemHolder;
     private NavMeshAgent agent;
-    private float stunTimer = 2f;
+    private float stunTimer = MAX_STUN_TIME;
     private Transform player;
     private Killable killable;
     private bool isInPunchingRange = false;
