@@ -133,10 +133,10 @@ public class PlayerInteract : MonoBehaviour
 
     private void OnDrawGizmos()
     {
-        var enemies = Physics.OverlapSphere(cameraTransform.position, interactDistance);
+        var colliders = Physics.OverlapSphere(cameraTransform.position, interactDistance);
 
-        var enemyHits = enemies.Where(collider => (1 << collider.gameObject.layer & enemyLayer) != 0).ToArray();
-        var itemHits = enemies.Where(collider => (1 << collider.gameObject.layer & itemLayer) != 0).ToArray();
+        var enemyHits = colliders.Where(collider => (1 << collider.gameObject.layer & enemyLayer) != 0).ToArray();
+        var itemHits = colliders.Where(collider => (1 << collider.gameObject.layer & itemLayer) != 0).ToArray();
 
         if (enemyHits.Length > 0)
         {
